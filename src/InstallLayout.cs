@@ -99,7 +99,7 @@ internal sealed record InstallLayout(string InstallRoot, string StateRoot, strin
     /// <summary>Reads an existing machine-wide installation from the registered root service and
     /// the arguments in its supervisor settings; without that service the registration is
     /// detected through <see cref="CoreRegistration"/>.</summary>
-    public static InstalledCore DetectInstalled() {
+    public static InstalledCore? DetectInstalled() {
         using var current = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\GalviTraCore");
         if (current is null) return CoreRegistration.Detect();
         try {

@@ -27,6 +27,18 @@ internal sealed class InstallerConfiguration
 }
 
 /// <summary>
+/// What the removal window hands to its elevated worker; the roots are the detected installation's.
+/// </summary>
+internal sealed class UninstallConfiguration
+{
+    public string InstallRoot { get; set; } = string.Empty;
+    public string StateRoot { get; set; } = string.Empty;
+    public string BackupRoot { get; set; } = string.Empty;
+    public string Language { get; set; } = "en";
+    public bool RemoveData { get; set; }
+}
+
+/// <summary>
 /// Serialized to the result file read back after setup or removal.
 /// </summary>
 internal sealed class InstallerResult

@@ -64,6 +64,7 @@ public partial class MainWindow
 		// disabled, so setup cannot finish it somewhere else.
 		_installed = detectInstalled ? InstallLayout.DetectInstalled() : null;
 		ShowFolders(_installed?.Layout ?? InstallLayout.Default);
+		AdminEmailText.Text = new InstallerConfiguration().AdminEmail;
 		BaseRootBrowse.IsEnabled = _installed == null;
 		ScreenshotDaysSelector.ItemsSource = RetentionPolicy.ScreenshotDays;
 		// These defaults are the values VerifyWizardNavigation requires; they must also be entries

@@ -194,6 +194,9 @@ internal static class SetupLanguage
         return arguments.Length == 0 ? translated : string.Format(System.Globalization.CultureInfo.CurrentCulture, translated, arguments);
     }
 
+    /// <summary>The short name every caller uses for <see cref="Translate"/>.</summary>
+    public static string T(string text, params object[] arguments) => Translate(text, arguments);
+
     /// <summary>
     /// Walks the logical tree from root and translates the Text of each TextBlock and the string
     /// Content of each ContentControl. Other text-bearing properties are not touched. The method
