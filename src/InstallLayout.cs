@@ -83,8 +83,8 @@ internal sealed record InstallLayout(string InstallRoot, string StateRoot, strin
         // A layout counts as base-derived only when all three roots share one parent; a root at a
         // drive root has no parent and yields null.
         if (baseDir is null
-            || !Same(baseDir, Path.GetDirectoryName(Normal(StateRoot)) ?? string.Empty)
-            || !Same(baseDir, Path.GetDirectoryName(Normal(BackupRoot)) ?? string.Empty))
+            || Path.GetDirectoryName(Normal(StateRoot)) is not { } stateParent || !Same(baseDir, stateParent)
+            || Path.GetDirectoryName(Normal(BackupRoot)) is not { } backupParent || !Same(baseDir, backupParent))
             return null;
         return baseDir;
     }

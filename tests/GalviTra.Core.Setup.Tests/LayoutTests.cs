@@ -21,6 +21,7 @@ public sealed class LayoutTests
         Assert.Equal("/srv/galvitra", layout.Base());
         Assert.Null(new InstallLayout("/srv/galvitra/Core", "/srv/other/Data", "/srv/galvitra/Backups").Base());
         Assert.Null(new InstallLayout("/", "/srv/Data", "/srv/Backups").Base());
+        Assert.Null(new InstallLayout("/srv/Core", "/", "/srv/Backups").Base());
     }
 
     [Fact]
