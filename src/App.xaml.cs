@@ -53,4 +53,3 @@ public partial class App : Application
         }
     }
 }
-
