@@ -94,7 +94,7 @@ internal static class CoreUninstaller
     /// <summary>
     /// Returns the exit code also written to uninstall-result.json beside the configuration; 0
     /// success, 1 warnings, 3 failure before or around the script, other values come from the
-    /// script.
+    /// script. A configuration outside the private workspace throws and is left as it is.
     /// </summary>
     public static async Task<int> RunAsync(string configurationPath)
     {
@@ -102,12 +102,12 @@ internal static class CoreUninstaller
         var folder = Path.GetDirectoryName(path)!;
         var resultPath = Path.Combine(folder, "uninstall-result.json");
         var logPath = Path.Combine(folder, "uninstall.log");
+        // The configuration file must sit in the private workspace before its folder receives
+        // the scripts, log and result, or the file is deleted.
+        PrivateWorkspace.Verify(path);
         var result = new InstallerResult { LogPath = logPath };
         try
         {
-            // The configuration file must sit in the private workspace; its folder also receives
-            // the scripts, log and result.
-            PrivateWorkspace.Verify(path);
             var text = await File.ReadAllTextAsync(path, CancellationToken.None);
             var config = JsonSerializer.Deserialize<UninstallConfiguration>(text)
                 ?? throw new InvalidDataException("Removal settings are missing.");

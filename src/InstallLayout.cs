@@ -34,9 +34,10 @@ internal sealed record InstallLayout(string InstallRoot, string StateRoot, strin
     public static bool IsDriveRoot(string root)
     {
         // The appended separator makes a bare "C:" resolve to C:\ instead of the current directory
-        // on that drive.
-        var drive = Path.GetPathRoot(Normal(root + @"\"));
-        return drive is not null && Same(drive, root);
+        // on that drive, on both sides of the comparison.
+        var full = root + Path.DirectorySeparatorChar;
+        var drive = Path.GetPathRoot(Normal(full));
+        return drive is not null && Same(drive, full);
     }
 
     /// <summary>First entry under <paramref name="root"/> that Setup did not create, or

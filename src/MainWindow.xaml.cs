@@ -554,15 +554,17 @@ public partial class MainWindow
 		ShowPage(5);
 		CancelButton.IsEnabled = false;
 		LanguageSelector.IsEnabled = false;
-		// The configuration, including the plain password, goes through a file in this folder to
-		// the elevated worker, which reads it from the path passed on its command line.
-		string sessionRoot = PrivateWorkspace.Create();
-		string jsonPath = Path.Combine(sessionRoot, "configuration.json");
-		string statusPath = Path.Combine(sessionRoot, "status.txt");
-		string resultPath = Path.Combine(sessionRoot, "result.json");
-
+		string sessionRoot = string.Empty;
 		try
 		{
+			// The configuration, including the plain password, goes through a file in this folder to
+			// the elevated worker, which reads it from the path passed on its command line. A folder
+			// that cannot be created is reported like any other failure.
+			sessionRoot = PrivateWorkspace.Create();
+			string jsonPath = Path.Combine(sessionRoot, "configuration.json");
+			string statusPath = Path.Combine(sessionRoot, "status.txt");
+			string resultPath = Path.Combine(sessionRoot, "result.json");
+
 			await File.WriteAllTextAsync(jsonPath, JsonSerializer.Serialize(configuration, _jsonOptions));
 			string? executablePath = Environment.ProcessPath ?? throw new InvalidOperationException("Unable to locate the Setup executable.");
 			ProcessStartInfo startInfo = new()

@@ -255,7 +255,7 @@ internal static class SetupLanguage
         // forms such as "Legga", "Scelga" or "Selezioni" from matching "Leggi", "Scegli" or
         // "Seleziona". A new Italian text must use the formal form, or startup verification
         // throws.
-        if (Rows.Any(row => Regex.IsMatch(row[4], @"\b(tuo|tua|tuoi|tue|Leggi|Scegli|Inserisci|Seleziona|Attendi|Consulta|imposti)\b", RegexOptions.IgnoreCase)))
+        if (Rows.Any(row => Regex.IsMatch(row[4], @"\b(tuo|tua|tuoi|tue|Leggi|Scegli|Inserisci|Seleziona|Attendi|Consulta|Imposta)\b", RegexOptions.IgnoreCase)))
             throw new InvalidOperationException("Installer Italian translations must use formal address.");
     }
 }

@@ -86,22 +86,19 @@ public sealed class WorkerTests
     }
 
     [Fact]
-    public async Task UninstallerRefusesAConfigurationOutsideAWorkspace()
+    public async Task WorkersLeaveAConfigurationOutsideAWorkspaceAlone()
     {
         using var folder = new TestFolder();
         var layout = InstallLayout.FromBase(folder.Path);
-        var configuration = WriteConfiguration(folder.Path, new UninstallConfiguration
+        var installation = WriteConfiguration(folder.Path, Installation(layout));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => InstallerWorker.RunAsync(installation));
+        var removal = WriteConfiguration(folder.Path, new UninstallConfiguration
         {
             InstallRoot = layout.InstallRoot, StateRoot = layout.StateRoot, BackupRoot = layout.BackupRoot
         });
+        await Assert.ThrowsAsync<InvalidOperationException>(() => CoreUninstaller.RunAsync(removal));
 
-        Assert.Equal(3, await CoreUninstaller.RunAsync(configuration));
-
-        var result = Result(folder.Path, "uninstall-result.json");
-        Assert.Equal(3, result.ExitCode);
-        Assert.Equal("Removal did not complete. Please check the log.", result.Message);
-        Assert.False(File.Exists(Path.Combine(folder.Path, "uninstall-core.ps1")));
-        Assert.False(File.Exists(configuration));
+        Assert.Equal([removal], Directory.GetFileSystemEntries(folder.Path));
     }
 
     private static InstallerConfiguration Installation(InstallLayout layout) => new()
