@@ -102,8 +102,8 @@ internal static class CoreUninstaller
         var folder = Path.GetDirectoryName(path)!;
         var resultPath = Path.Combine(folder, "uninstall-result.json");
         var logPath = Path.Combine(folder, "uninstall.log");
-        // The configuration file must sit in the private workspace before its folder receives
-        // the scripts, log and result, or the file is deleted.
+        // The configuration file must sit in the private workspace before its folder receives the
+        // scripts, log and result, and before the file is deleted.
         PrivateWorkspace.Verify(path);
         var result = new InstallerResult { LogPath = logPath };
         try

@@ -92,6 +92,7 @@ public sealed class WorkerTests
         var layout = InstallLayout.FromBase(folder.Path);
         var installation = WriteConfiguration(folder.Path, Installation(layout));
         await Assert.ThrowsAsync<InvalidOperationException>(() => InstallerWorker.RunAsync(installation));
+        Assert.Equal([installation], Directory.GetFileSystemEntries(folder.Path));
         var removal = WriteConfiguration(folder.Path, new UninstallConfiguration
         {
             InstallRoot = layout.InstallRoot, StateRoot = layout.StateRoot, BackupRoot = layout.BackupRoot
