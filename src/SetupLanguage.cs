@@ -221,12 +221,11 @@ internal static class SetupLanguage
         // A TextBlock is not a ContentControl, so at most one of the two branches applies and both
         // can share one dictionary key per element. Non-string content, such as a nested
         // TextBlock, is not handled here; the recursion below reaches it as a logical child.
-        if (root is ContentControl { Content: string content })
+        if (root is ContentControl { Content: string content } control)
         {
-            // Same first-seen rule as for TextBlock. The pattern binds no variable for the
-            // control, which is why the next line casts.
+            // Same first-seen rule as for TextBlock.
             if (!OriginalText.TryGetValue(root, out string? original)) OriginalText[root] = original = content;
-            ((ContentControl)root).Content = Translate(original);
+            control.Content = Translate(original);
         }
         // GetChildren also yields plain strings, such as a ContentControl's string content, which
         // are not DependencyObjects. OfType drops them so the recursive call only ever gets
