@@ -10,8 +10,8 @@ internal sealed class InstallerConfiguration
     public string StateRoot { get; set; } = @"C:\ProgramData\GalviTra";
     public string BackupRoot { get; set; } = @"C:\ProgramData\GalviTra\Backups";
     public string LicenseServer { get; set; } = "https://license.example";
-    public int ScreenshotRetentionDays { get; set; } = 30;
-    public int EventRetentionDays { get; set; } = 365;
+    public int ScreenshotRetentionDays { get; set; } = RetentionPolicy.DefaultScreenshotDays;
+    public int EventRetentionDays { get; set; } = RetentionPolicy.DefaultActivityDays;
     /// <summary>
     /// Storage cap as a percentage, default 80.
     /// </summary>

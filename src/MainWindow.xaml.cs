@@ -70,9 +70,9 @@ public partial class MainWindow
 		// These defaults are the values VerifyWizardNavigation requires; they must also be entries
 		// of the RetentionPolicy lists, or nothing is selected and the settings page refuses to go
 		// on.
-		ScreenshotDaysSelector.SelectedItem = 30;
+		ScreenshotDaysSelector.SelectedItem = RetentionPolicy.DefaultScreenshotDays;
 		EventDaysSelector.ItemsSource = RetentionPolicy.ActivityDays;
-		EventDaysSelector.SelectedItem = 365;
+		EventDaysSelector.SelectedItem = RetentionPolicy.DefaultActivityDays;
 		EulaText.Text = InstallerResources.ReadEula();
 		VersionText.Text = "Setup " + (Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion ?? "development");
 
@@ -227,8 +227,8 @@ public partial class MainWindow
 	private void VerifyWizardNavigation()
 	{
 		if (!TryCreateConfiguration(out InstallerConfiguration? defaults, false, false) ||
-			defaults.ScreenshotRetentionDays != 30 ||
-			defaults.EventRetentionDays != 365 ||
+			defaults.ScreenshotRetentionDays != RetentionPolicy.DefaultScreenshotDays ||
+			defaults.EventRetentionDays != RetentionPolicy.DefaultActivityDays ||
 			ScreenshotDaysSelector.IsEditable || EventDaysSelector.IsEditable)
 		{
 			throw new InvalidOperationException("Retention dropdown defaults must be 30/365 days and non-editable.");
@@ -251,8 +251,8 @@ public partial class MainWindow
 		ScreenshotDaysSelector.SelectedIndex = -1;
 		if (TryCreateConfiguration(out _, false, false) || RetentionPolicy.IsValid(0, 365) || RetentionPolicy.IsValid(30, 7))
 			throw new InvalidOperationException("Invalid retention choices must be rejected.");
-		ScreenshotDaysSelector.SelectedItem = 30;
-		EventDaysSelector.SelectedItem = 365;
+		ScreenshotDaysSelector.SelectedItem = RetentionPolicy.DefaultScreenshotDays;
+		EventDaysSelector.SelectedItem = RetentionPolicy.DefaultActivityDays;
 
 		ShowPage(2);
 		NextButton_Click(NextButton, new RoutedEventArgs());
