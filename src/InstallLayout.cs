@@ -101,7 +101,7 @@ internal sealed record InstallLayout(string InstallRoot, string StateRoot, strin
     /// the arguments in its supervisor settings; without that service the registration is
     /// detected through <see cref="CoreRegistration"/>.</summary>
     public static InstalledCore? DetectInstalled() {
-        using var current = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\GalviTraCore");
+        using var current = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + ServiceName);
         if (current is null) return CoreRegistration.Detect();
         try {
             var image = Environment.ExpandEnvironmentVariables(
@@ -166,7 +166,7 @@ internal sealed record InstallLayout(string InstallRoot, string StateRoot, strin
         var full = Path.GetFullPath(path);
         // Drive roots such as C:\ keep their backslash, because trimming would turn them into the
         // drive-relative form C:.
-        return full.Length is <= 3 ? full : full.TrimEnd('\\');
+        return full.Length <= 3 ? full : full.TrimEnd('\\');
     }
 
     private static bool Same(string a, string b) =>
