@@ -108,7 +108,7 @@ internal static class CoreUninstaller
         var result = new InstallerResult { LogPath = logPath };
         try
         {
-            var text = await File.ReadAllTextAsync(path, CancellationToken.None);
+            var text = await File.ReadAllTextAsync(path);
             var config = JsonSerializer.Deserialize<UninstallConfiguration>(text)
                 ?? throw new InvalidDataException("Removal settings are missing.");
             // Paths are checked before being passed to the removal script.
@@ -121,8 +121,7 @@ internal static class CoreUninstaller
             {
                 await File.WriteAllBytesAsync(
                     Path.Combine(folder, name),
-                    InstallerResources.ReadAll($"GalviTra.Core.Setup.{name}"),
-                    CancellationToken.None);
+                    InstallerResources.ReadAll($"GalviTra.Core.Setup.{name}"));
             }
             var script = Path.Combine(folder, "uninstall-core.ps1");
             var startInfo = new ProcessStartInfo(Path.Combine(

@@ -649,7 +649,7 @@ public partial class MainWindow
 			}
 
 			foreach (string file in Directory.GetFiles(sessionRoot))
-				if (!string.Equals(Path.GetFullPath(file), Path.GetFullPath(logPath ?? string.Empty), StringComparison.OrdinalIgnoreCase))
+				if (!string.Equals(Path.GetFullPath(file), Path.GetFullPath(logPath), StringComparison.OrdinalIgnoreCase))
 					File.Delete(file);
 			foreach (string directory in Directory.GetDirectories(sessionRoot))
 				Directory.Delete(directory, true);
