@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Text.Json;
@@ -191,7 +192,7 @@ public partial class MainWindow
 		// Only refreshed while the summary is visible; silent validation keeps an invalid state
 		// from raising dialogs during a language switch.
 		if (_page == 4 && TryCreateConfiguration(out InstallerConfiguration? summary, false))
-			FillSummary(summary!);
+			FillSummary(summary);
 		UpdatePasswordPreview();
 		ShowPage(_page);
 		if (_lastResult is not null)
@@ -397,7 +398,7 @@ public partial class MainWindow
 			case 3:
 				if (!TryCreateConfiguration(out InstallerConfiguration? reviewed, true))
 					break;
-				FillSummary(reviewed!);
+				FillSummary(reviewed);
 				ShowPage(4);
 				break;
 			case 4:
@@ -470,7 +471,7 @@ public partial class MainWindow
 	/// requireAdministrator is false for the folder page, where the e-mail and passwords are not
 	/// asked for yet. The rules are checked in order and checking stops at the first failure.
 	/// </summary>
-	private bool TryCreateConfiguration(out InstallerConfiguration? configuration, bool showErrors, bool requireAdministrator = true)
+	private bool TryCreateConfiguration([NotNullWhen(true)] out InstallerConfiguration? configuration, bool showErrors, bool requireAdministrator = true)
 	{
 		configuration = null;
 		string? adminEmail = AdminEmail.Normalize(AdminEmailText.Text);
@@ -622,7 +623,7 @@ public partial class MainWindow
 			CancelButton.IsEnabled = true;
 			CancelButton.Content = SetupLanguage.T("Close");
 			// Do not keep the password in the configuration or in the password fields once the worker has finished.
-			configuration!.AdminPassword = string.Empty;
+			configuration.AdminPassword = string.Empty;
 			ShowPasswordCheck.IsChecked = false;
 			AdminPasswordText.Clear();
 			AdminPasswordConfirmText.Clear();
