@@ -159,8 +159,8 @@ internal static class CoreUninstaller
             var standardOutput = process.StandardOutput.ReadToEndAsync();
             var standardError = process.StandardError.ReadToEndAsync();
             await process.WaitForExitAsync();
-            var standardOutputText = InstallerWorker.InstallerLine(await standardOutput) ?? "";
-            var standardErrorText = InstallerWorker.InstallerLine(await standardError) ?? "";
+            var standardOutputText = InstallerWorker.DecodeEngineOutput(await standardOutput) ?? "";
+            var standardErrorText = InstallerWorker.DecodeEngineOutput(await standardError) ?? "";
             await File.WriteAllTextAsync(
                 logPath,
                 standardOutputText + Environment.NewLine + standardErrorText);

@@ -312,7 +312,7 @@ public partial class MainWindow
 			throw new InvalidOperationException("Administrator passwords must have 12 to 200 characters, counted as the Console counts them.");
 		}
 		// UTF-8 output that was read as Latin-1 must still come out as the original text.
-		if (InstallerWorker.InstallerLine(System.Text.Encoding.Latin1.GetString(System.Text.Encoding.UTF8.GetBytes("Hálózat őű"))) != "Hálózat őű")
+		if (InstallerWorker.DecodeEngineOutput(System.Text.Encoding.Latin1.GetString(System.Text.Encoding.UTF8.GetBytes("Hálózat őű"))) != "Hálózat őű")
 			throw new InvalidOperationException("UTF-8 engine output must be decoded as UTF-8.");
 		NextButton_Click(NextButton, new RoutedEventArgs());
 		if (_page != 4 || SummaryAdminEmail.Text != AdminEmail.Normalize(AdminEmailText.Text) || NextButton.Content?.ToString() != SetupLanguage.T("Install"))

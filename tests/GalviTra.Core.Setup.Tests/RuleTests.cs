@@ -35,10 +35,10 @@ public sealed class RuleTests
     }
 
     [Fact]
-    public void InstallerLineReadsLatin1ReadUtf8AsTheOriginal()
+    public void DecodeEngineOutputReadsLatin1ReadUtf8AsTheOriginal()
     {
-        Assert.Equal("Hálózat őű", InstallerWorker.InstallerLine(Encoding.Latin1.GetString(Encoding.UTF8.GetBytes("Hálózat őű"))));
-        Assert.Null(InstallerWorker.InstallerLine(null));
+        Assert.Equal("Hálózat őű", InstallerWorker.DecodeEngineOutput(Encoding.Latin1.GetString(Encoding.UTF8.GetBytes("Hálózat őű"))));
+        Assert.Null(InstallerWorker.DecodeEngineOutput(null));
     }
 
     [Fact]
